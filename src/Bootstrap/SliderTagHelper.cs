@@ -73,11 +73,11 @@ namespace SyreRa.Bootstrap
             if (From < Min) From = Min;
             if (To > Max) To = Max;
 
-            // Type and Skin are written by their enum member names, so renaming a member changes
-            // the generated script.
+            // Skin is written by its enum member name, so renaming a member changes the generated
+            // script. Type is written as ion.rangeSlider's 'single' or 'double'.
             var script = $@"<script type='text/javascript'>
                                  $('#{For.Name}').ionRangeSlider({{
-                                 type: '{Type}'
+                                 type: '{(Type == SliderTypes.doubleSlider ? "double" : "single")}'
                                 ,min: '{Min}'
                                 ,max: '{Max}'
                                 ,from: '{From}'
