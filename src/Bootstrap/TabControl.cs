@@ -115,7 +115,7 @@ namespace SyreRa.Bootstrap
             if (Selected)
             {
                 anchor.AddCssClass("active");
-                td.hidden.Attributes.Add("value", Value);
+                td.hidden.Attributes["value"] = Value;
             }
 
             anchor.InnerHtml.Append(Text);
