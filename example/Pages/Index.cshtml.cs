@@ -17,7 +17,7 @@ namespace SyreRa.Example.Pages
         private const int PageSize = 5;
 
         private static readonly List<Person> People = Enumerable.Range(1, 23)
-            .Select(i => new Person { Id = i, Name = $"Person {(char)('A' + (i * 7) % 23)}", Age = 20 + (i * 13) % 50 })
+            .Select(i => new Person { Id = i, Name = $"{(char)('A' + (i * 7) % 23)}. O'Neil", Age = 20 + (i * 13) % 50 })
             .ToList();
 
         [BindProperty]
