@@ -8,7 +8,7 @@ namespace SyreRa.Example.Pages
     public class Person
     {
         public int Id { get; set; }
-        public string Name { get; set; } = "Ada";
+        public string Name { get; set; }
         public int Age { get; set; }
     }
 
