@@ -1,6 +1,8 @@
 using System;
 using System.Text.Encodings.Web;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.AspNetCore.Mvc.TagHelpers;
 using Microsoft.AspNetCore.Razor.TagHelpers;
 
 namespace SyreRa.Bootstrap
@@ -23,7 +25,7 @@ namespace SyreRa.Bootstrap
         /// Renders a Bootstrap dropdown: the toggle button and the menu opening go into PreContent,
         /// and the child items fill the menu.
         /// </summary>
-        public async override void Process(TagHelperContext context, TagHelperOutput output)
+        public async override Task ProcessAsync(TagHelperContext context, TagHelperOutput output)
         {
             output.TagName = "div";
             output.Attributes.Add("class", "dropdown");
@@ -66,7 +68,7 @@ namespace SyreRa.Bootstrap
 
             // SelectedIndex is zero-based, so SelectedIndex 2 marks the third item.
             if (td.SelectedIndex == td._CurrentProcessingIndex)
-                output.Attributes.Add("active", "");
+                output.AddClass("active", HtmlEncoder.Default);
 
             output.TagMode = TagMode.StartTagAndEndTag;
         }

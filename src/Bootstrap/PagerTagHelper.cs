@@ -18,7 +18,8 @@ namespace SyreRa.Bootstrap
         public string BaseUrl { get; set; }
         public override void Process(TagHelperContext context, TagHelperOutput output)
         {
-            // Renders when there is at least one page, or when HideIfEmpty is false.
+            // Renders when there is at least one page, or when HideIfEmpty is false; else nothing is
+            // written.
             if (TotalPages > 0 || !HideIfEmpty)
             {
                 if (CurrentPage < 1) CurrentPage = 1;
@@ -71,6 +72,8 @@ namespace SyreRa.Bootstrap
                 // remove attributes
                 output.Attributes.Clear();
             }
+            else
+                output.SuppressOutput();
         }
 
         /// <summary>
@@ -86,7 +89,7 @@ namespace SyreRa.Bootstrap
                     uriBuilder = new UriBuilder(BaseUrl);
                     // Collapses repeated slashes, so "/a//b" becomes "/a/b".
                     uriBuilder.Path = Regex.Replace(uriBuilder.Path, "/+", "/");
-                    uriBuilder.Path = Regex.Replace(uriBuilder.Path, @"\+", @"\");
+                    uriBuilder.Path = Regex.Replace(uriBuilder.Path, @"\\+", @"\");
                     // The page number is passed under PageParamName.
                     uriBuilder.AddParameter(PageParamName, currentPage.ToString());
                 }
@@ -102,8 +105,8 @@ namespace SyreRa.Bootstrap
         private string CreateItem(int pageNumber, string toolTip)
         {
             // Only the current page gets "active". Gap items use 0, and CurrentPage is at least 1,
-            // so they never match.
-            var currentOne = pageNumber == CurrentPage ? "active" : "";
+            // so they never match; they get "disabled" instead.
+            var currentOne = pageNumber == CurrentPage ? "active" : (pageNumber > 0 ? "" : "disabled");
             var htmlBuilderVar = $"<li class=\"page-item {currentOne}\">"
                                    + CreateLink(pageNumber, toolTip)
                                    + " </li>";
@@ -117,7 +120,7 @@ namespace SyreRa.Bootstrap
             if (pageNumber > 0)
                 return $"<a class=\"page-link\" href=\"{HtmlEncoder.Default.Encode(CreateUrl(pageNumber))}\" title=\"{toolTip}\">{pageNumber}</a>";
             else
-                return $"<a class=\"page-link\" title=\"{toolTip}\" class=\"disabled\" onclick=\"return false\">...</a>";
+                return $"<a class=\"page-link\" title=\"{toolTip}\" onclick=\"return false\">...</a>";
         }
 
         enum ArrowTypes

@@ -49,7 +49,7 @@ namespace SyreRa.Bootstrap
             TagBuilder inputElem = new TagBuilder("input");
             inputElem.Attributes.Add("type", "text");
             inputElem.Attributes.Add("name", For.Name);
-            inputElem.Attributes.Add("id", For.Name);
+            inputElem.GenerateId(For.Name, "_");
             inputElem.AddCssClass("js-range-slider");
             // Only the start tag is written because input is a void element.
             output.PreContent.AppendHtml(inputElem.RenderStartTag()).AppendHtml("\r\n");
@@ -59,7 +59,7 @@ namespace SyreRa.Bootstrap
 
             // A model value containing a semicolon, such as "20;80", sets From to 20 and To to 80.
             // Each part is applied only if it is numeric.
-            if (!String.IsNullOrWhiteSpace(For.Model.ToString()) && For.Model.ToString().IndexOf(";") > -1)
+            if (!String.IsNullOrWhiteSpace(For.Model?.ToString()) && For.Model.ToString().IndexOf(";") > -1)
             {
                 var slider = For.Model.ToString().Split(";");
                 if (slider[0].IsNumeric())
@@ -76,7 +76,7 @@ namespace SyreRa.Bootstrap
             // Skin is written by its enum member name, so renaming a member changes the generated
             // script. Type is written as ion.rangeSlider's 'single' or 'double'.
             var script = $@"<script type='text/javascript'>
-                                 $('#{For.Name}').ionRangeSlider({{
+                                 $('#{inputElem.Attributes["id"]}').ionRangeSlider({{
                                  type: '{(Type == SliderTypes.doubleSlider ? "double" : "single")}'
                                 ,min: '{Min}'
                                 ,max: '{Max}'

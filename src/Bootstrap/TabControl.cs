@@ -37,7 +37,7 @@ namespace SyreRa.Bootstrap
                 hidden = new TagBuilder("input");
                 hidden.Attributes.Add("type", "hidden");
                 hidden.Attributes.Add("name", For.Name);
-                hidden.Attributes.Add("value", For.Model.ToString());
+                hidden.Attributes.Add("value", For.Model?.ToString());
                 output.PreContent.AppendHtml(hidden.RenderStartTag()).AppendHtml("\r\n");
 
                 // On Bootstrap's shown.bs.tab event, the script copies the clicked anchor's value
@@ -56,7 +56,7 @@ namespace SyreRa.Bootstrap
             groupDiv.Attributes.Add("style", Style?.ToString());
             groupDiv.Attributes.Add("role", "tablist");
             output.PreContent.AppendHtml(groupDiv.RenderStartTag());
-            output.PostElement.AppendHtml(groupDiv.RenderEndTag());
+            output.PostContent.AppendHtml(groupDiv.RenderEndTag());
             
             // Child items read this instance to get For, their position and the styling.
             context.Items["Parent"] = this;
@@ -92,9 +92,9 @@ namespace SyreRa.Bootstrap
             if (!String.IsNullOrWhiteSpace(td.SelectedItemStyle))
                 output.PreContent.AppendHtml("<style> .active{" + td.SelectedItemStyle + "}</style>");
 
-            // The model must be an int. An item is active when the model equals its zero-based
-            // position.
-            if ((int)(td.For.Model) == td._CurrentProcessingIndex)
+            // The model must be an int, or null for no active item. An item is active when the
+            // model equals its zero-based position.
+            if ((int?)(td.For.Model) == td._CurrentProcessingIndex)
             {
                 cssClass += " active";
             }

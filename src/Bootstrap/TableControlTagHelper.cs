@@ -228,7 +228,7 @@ namespace SyreRa.Bootstrap
                     // matched on that name instead of FieldName. Any direction other than "asc",
                     // including none, shows the down caret.
                     if (currentSortField == columnSortField)
-                        title = $"{title} <i class=\"fas {(this.SortDirectionFor?.Model?.ToString()?.ToLower() != "asc" ? "fa-caret-down" : "fa-caret-up")}\"></i></button>";
+                        title = $"{title} <i class=\"fas {(this.SortDirectionFor?.Model?.ToString()?.ToLower() != "asc" ? "fa-caret-down" : "fa-caret-up")}\"></i>";
                     // The page handler passed here is "sort" whatever the table Id. The GET path
                     // uses the prefixed hiddenHandlerValue instead.
                     output.Content.AppendHtml(CreateSortButton("sort", this.Columns[i].SortFieldName ?? this.Columns[i].FieldName, title));

@@ -52,9 +52,9 @@ namespace SyreRa.Tests
 
             Assert.Contains("data-toggle=\"dropdown\" aria-haspopup=\"true\" aria-expanded=\"false\">Actions</button>", html);
             Assert.Contains("<a class=\"dropdown-item \" href=\"#\">Copy</a>", html);
-            Assert.Contains("<a class=\"dropdown-item \" href=\"#\" active=\"\">Move</a>", html);
+            Assert.Contains("<a class=\"dropdown-item  active\" href=\"#\">Move</a>", html);
             Assert.Contains("<a class=\"dropdown-item \" href=\"#\">Delete</a>", html);
-            Assert.Single(Regex.Matches(html, "active=\"\""));
+            Assert.Single(Regex.Matches(html, "dropdown-item [^\"]*active"));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace SyreRa.Tests
         }
 
         private static ModelExpression For(string name, object model) =>
-            new ModelExpression(name, Metadata.GetModelExplorerForType(model.GetType(), model));
+            new ModelExpression(name, Metadata.GetModelExplorerForType(model?.GetType() ?? typeof(object), model));
 
         private static TagHelperOutput Run(TagHelper helper, string tagName, Dictionary<object, object> items)
         {
@@ -58,6 +58,18 @@ namespace SyreRa.Tests
 
         private static string Arrows(string html) =>
             string.Join(",", Regex.Matches(html, "page=(\\d+)\" aria-label").Select(m => m.Groups[1].Value));
+
+        [Fact]
+        public async Task DropDownWaitsForItsChildContent()
+        {
+            var childContent = new TaskCompletionSource<TagHelperContent>();
+            var output = new TagHelperOutput("drop-down-control", new TagHelperAttributeList(), (useCachedResult, encoder) => childContent.Task);
+            var rendering = new DropDownTagHelper().ProcessAsync(new TagHelperContext(new TagHelperAttributeList(), new Dictionary<object, object>(), "id"), output);
+
+            Assert.False(rendering.IsCompleted);
+            childContent.SetResult(new DefaultTagHelperContent());
+            await rendering;
+        }
 
         [Fact]
         public void PagerShowsTheBlockThatHoldsTheCurrentPage()
@@ -108,6 +120,8 @@ namespace SyreRa.Tests
             Assert.DoesNotContain("drag_interval", script);
             Assert.DoesNotContain("prefix", script);
             Assert.DoesNotContain("onFinish", script);
+
+            Assert.Matches(@"from: '10'\s*,to: '100'", Slider(new SliderTagHelper(), null));
         }
 
         [Fact]
@@ -120,6 +134,10 @@ namespace SyreRa.Tests
             Assert.Contains(",grid: 'True'", script);
             Assert.Contains(",drag_interval: 'True'", script);
             Assert.Contains(",prefix: 'USD '", script);
+
+            script = Render(new SliderTagHelper { For = For("Filter.Range", "") });
+            Assert.Contains("id=\"Filter_Range\" name=\"Filter.Range\"", script);
+            Assert.Contains("$('#Filter_Range').ionRangeSlider", script);
         }
 
         [Fact]
@@ -133,6 +151,11 @@ namespace SyreRa.Tests
 
             Assert.Contains("<input name=\"Tab\" type=\"hidden\" value=\"1\">", html);
             Assert.Matches("<a class=\"[^\"]*active[^\"]*\"[^>]*value=\"1\">Second</a>", second);
+
+            items.Clear();
+            tabs = Run(new TabControl { For = For("Tab", null) }, "tab-control", items);
+            Assert.DoesNotContain("active", Render(new ChildTabTagHelper { Text = "First" }, "item", items));
+            Assert.Contains("<input name=\"Tab\" type=\"hidden\" value=\"\">", Html(tabs));
         }
 
         private TableControlTagHelper Table()
