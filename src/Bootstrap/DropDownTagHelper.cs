@@ -56,18 +56,18 @@ namespace SyreRa.Bootstrap
         {
             // The ParentTag restriction means this only runs inside drop-down-control, which
             // stores itself under "Parent".
-            DropDownTagHelper td = (DropDownTagHelper)context.Items["Parent"];
-            td._CurrentProcessingIndex++;
+            DropDownTagHelper parent = (DropDownTagHelper)context.Items["Parent"];
+            parent._CurrentProcessingIndex++;
 
             var css = "dropdown-item";
 
             output.TagName = "a";
-            output.Attributes.Add("class", css + " " + td.ItemTextClass);
+            output.Attributes.Add("class", css + " " + parent.ItemTextClass);
             output.Attributes.Add("href", "#");
             output.Content.Append(Text);
 
             // SelectedIndex is zero-based, so SelectedIndex 2 marks the third item.
-            if (td.SelectedIndex == td._CurrentProcessingIndex)
+            if (parent.SelectedIndex == parent._CurrentProcessingIndex)
                 output.AddClass("active", HtmlEncoder.Default);
 
             output.TagMode = TagMode.StartTagAndEndTag;

@@ -30,12 +30,12 @@ namespace SyreRa.Bootstrap
                 // The tag's own class attribute is HTML-encoded and added to the list's classes.
                 output.PreContent.SetHtmlContent($"<ul class=\"pagination {HtmlEncoder.Default.Encode(output.Attributes["class"]?.Value?.ToString() ?? "")}\">");
 
-                // to only show already visited pages on the pager control. Pass in current page to find out block size
-                var minProjectLink = Math.Max(CurrentPage / MaxLinks * MaxLinks, 1);
+                // The first page of the block that holds the current page.
+                var minPageLink = Math.Max(CurrentPage / MaxLinks * MaxLinks, 1);
                 // Pages are shown in blocks of MaxLinks. With MaxLinks 10 and CurrentPage 23, the
                 // block is 20..29; with CurrentPage 5 it is 1..10. The end is capped at
                 // TotalPages.
-                var maxProjectLink = Math.Min(minProjectLink + MaxLinks - 1, TotalPages);
+                var maxPageLink = Math.Min(minPageLink + MaxLinks - 1, TotalPages);
 
                 // Arrows move by a whole block or by one page, clamped to the range 1..TotalPages.
                 // They are always rendered, even on the first or last page.
@@ -44,21 +44,21 @@ namespace SyreRa.Bootstrap
 
                 // When the block starts after page 1, a link to page 1 and a gap marker come
                 // first.
-                if (minProjectLink > 1)
+                if (minPageLink > 1)
                 {
                     output.Content.AppendHtml(CreateItem(1, $"Click to go to page {1}"));
                     // Page number 0 renders a "..." gap item with no link.
                     output.Content.AppendHtml(CreateItem(0, ""));
                 }
 
-                for (int count = minProjectLink; count <= maxProjectLink; count++)
+                for (int count = minPageLink; count <= maxPageLink; count++)
                 {
                     output.Content.AppendHtml(CreateItem(count, $"Click to go to page {count}"));
                 }
 
                 // When the block ends before the last page, a gap marker and a link to the last
                 // page follow.
-                if (maxProjectLink < TotalPages)
+                if (maxPageLink < TotalPages)
                 {
                     output.Content.AppendHtml(CreateItem(0, ""));
                     output.Content.AppendHtml(CreateItem(TotalPages, $"Click to go to page {TotalPages}"));
@@ -106,8 +106,8 @@ namespace SyreRa.Bootstrap
         {
             // Only the current page gets "active". Gap items use 0, and CurrentPage is at least 1,
             // so they never match; they get "disabled" instead.
-            var currentOne = pageNumber == CurrentPage ? "active" : (pageNumber > 0 ? "" : "disabled");
-            var htmlBuilderVar = $"<li class=\"page-item {currentOne}\">"
+            var stateClass = pageNumber == CurrentPage ? "active" : (pageNumber > 0 ? "" : "disabled");
+            var htmlBuilderVar = $"<li class=\"page-item {stateClass}\">"
                                    + CreateLink(pageNumber, toolTip)
                                    + " </li>";
 
@@ -133,19 +133,19 @@ namespace SyreRa.Bootstrap
 
         private string CreateArrow(int pageNumber, string toolTip, ArrowTypes arrowType)
         {
-            string action = "";
+            string symbol = "";
 
             switch (arrowType)
             {
-                case ArrowTypes.PreviousBlock: { action = "&laquo;"; break; }
-                case ArrowTypes.Previous: { action = "&lt;"; break; }
-                case ArrowTypes.Next: { action = "&gt;"; break; }
-                case ArrowTypes.NextBlock: { action = "&raquo;"; break; }
+                case ArrowTypes.PreviousBlock: { symbol = "&laquo;"; break; }
+                case ArrowTypes.Previous: { symbol = "&lt;"; break; }
+                case ArrowTypes.Next: { symbol = "&gt;"; break; }
+                case ArrowTypes.NextBlock: { symbol = "&raquo;"; break; }
 
             }
             return $@"<li class=""page-item"">
                                 <a class=""page-link"" href=""{HtmlEncoder.Default.Encode(CreateUrl(pageNumber))}"" aria-label=""{toolTip}"">
-                                <span aria-hidden=""true"">{action}</span>
+                                <span aria-hidden=""true"">{symbol}</span>
                                 <span class=""sr-only"">Previous</span>
                                 </a>
                             </li>";

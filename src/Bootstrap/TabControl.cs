@@ -51,12 +51,12 @@ namespace SyreRa.Bootstrap
                 output.PostElement.AppendHtml(script).AppendHtml("\r\n");
             }
 
-            TagBuilder groupDiv = new TagBuilder("ul");
-            groupDiv.AddCssClass("nav nav-tabs");
-            groupDiv.Attributes.Add("style", Style?.ToString());
-            groupDiv.Attributes.Add("role", "tablist");
-            output.PreContent.AppendHtml(groupDiv.RenderStartTag());
-            output.PostContent.AppendHtml(groupDiv.RenderEndTag());
+            TagBuilder tabList = new TagBuilder("ul");
+            tabList.AddCssClass("nav nav-tabs");
+            tabList.Attributes.Add("style", Style?.ToString());
+            tabList.Attributes.Add("role", "tablist");
+            output.PreContent.AppendHtml(tabList.RenderStartTag());
+            output.PostContent.AppendHtml(tabList.RenderEndTag());
             
             // Child items read this instance to get For, their position and the styling.
             context.Items["Parent"] = this;
@@ -73,8 +73,8 @@ namespace SyreRa.Bootstrap
 
         public override void Process(TagHelperContext context, TagHelperOutput output)
         {
-            TabControl td = (TabControl)context.Items["Parent"];
-            td._CurrentProcessingIndex++;
+            TabControl parent = (TabControl)context.Items["Parent"];
+            parent._CurrentProcessingIndex++;
             output.TagName = "li";
             output.Attributes.Add("class", "nav-item");
 
@@ -82,24 +82,24 @@ namespace SyreRa.Bootstrap
             var cssClass = "nav-link";
 
 
-            // td.For is always set here, because tab-control is only matched when asp-for is
+            // parent.For is always set here, because tab-control is only matched when asp-for is
             // present.
-            if (td.For.Model != null && !String.IsNullOrWhiteSpace(td.For.Name))
+            if (parent.For.Model != null && !String.IsNullOrWhiteSpace(parent.For.Name))
             {
-                anchor.Attributes.Add("tab-name", td.For.Name);
+                anchor.Attributes.Add("tab-name", parent.For.Name);
             }
 
-            if (!String.IsNullOrWhiteSpace(td.SelectedItemStyle))
-                output.PreContent.AppendHtml("<style> .active{" + td.SelectedItemStyle + "}</style>");
+            if (!String.IsNullOrWhiteSpace(parent.SelectedItemStyle))
+                output.PreContent.AppendHtml("<style> .active{" + parent.SelectedItemStyle + "}</style>");
 
             // The model must be an int, or null for no active item. An item is active when the
             // model equals its zero-based position.
-            if ((int?)(td.For.Model) == td._CurrentProcessingIndex)
+            if ((int?)(parent.For.Model) == parent._CurrentProcessingIndex)
             {
                 cssClass += " active";
             }
 
-            anchor.AddCssClass(cssClass + " " + td.ItemTextClass);
+            anchor.AddCssClass(cssClass + " " + parent.ItemTextClass);
             anchor.Attributes.Add("data-toggle", $"tab");
             anchor.Attributes.Add("role", $"tab");
 
@@ -115,7 +115,7 @@ namespace SyreRa.Bootstrap
             if (Selected)
             {
                 anchor.AddCssClass("active");
-                td.hidden.Attributes["value"] = Value;
+                parent.hidden.Attributes["value"] = Value;
             }
 
             anchor.InnerHtml.Append(Text);

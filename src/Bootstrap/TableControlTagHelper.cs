@@ -96,7 +96,7 @@ namespace SyreRa.Bootstrap
         /// </summary>
         internal int _CurrentProcessingIndex { get; set; } = -1;
 
-        private string tableId = "";
+        private string idPrefix = "";
         private string hiddenNewSortFieldId = "";
         private string hiddenHandlerId = "";
         private string hiddenHandlerValue = "";
@@ -113,7 +113,7 @@ namespace SyreRa.Bootstrap
         /// </summary>
         private TagHelperOutput CreateSortButton(string pageHandler, string sortFieldName, string buttonContent)
         {
-            var urlHelper = new LabelTagHelper(_htmlGenerator) { ViewContext = viewContext };
+            var labelTagHelper = new LabelTagHelper(_htmlGenerator) { ViewContext = viewContext };
             var attributes = new TagHelperAttributeList
             {
                 { "class", "btn btn-link " + SortButtonClass}
@@ -131,17 +131,17 @@ namespace SyreRa.Bootstrap
 
             // The label helper runs first on the same output. The form action helper then adds its
             // attributes to that output.
-            urlHelper.Process(context, output);
+            labelTagHelper.Process(context, output);
 
             if (FormMethod == FormMethod.Post)
             {
                 // For POST forms the button becomes a form action for the given page handler,
                 // carrying the chosen field as the "newsortfield" route value.
-                var urlHelper2 = new FormActionTagHelper(_urlHelperFactory) { ViewContext = viewContext };
-                urlHelper2.PageHandler = pageHandler;
-                urlHelper2.RouteValues.Add("newsortfield", sortFieldName);
+                var formActionTagHelper = new FormActionTagHelper(_urlHelperFactory) { ViewContext = viewContext };
+                formActionTagHelper.PageHandler = pageHandler;
+                formActionTagHelper.RouteValues.Add("newsortfield", sortFieldName);
 
-                urlHelper2.Process(context, output);
+                formActionTagHelper.Process(context, output);
             }
             else
             {
@@ -190,10 +190,10 @@ namespace SyreRa.Bootstrap
             // field names. With Id "orders" the names are "orders_newSortField", "orders_handler"
             // and handler value "orders_Sort"; with no Id they are "newSortField", "handler" and
             // "Sort".
-            this.tableId = (this.Id != null ? this.Id + "_" : "");
-            hiddenNewSortFieldId = this.tableId + "newSortField";
-            hiddenHandlerId = this.tableId + "handler";
-            hiddenHandlerValue = this.tableId + "Sort";
+            this.idPrefix = (this.Id != null ? this.Id + "_" : "");
+            hiddenNewSortFieldId = this.idPrefix + "newSortField";
+            hiddenHandlerId = this.idPrefix + "handler";
+            hiddenHandlerValue = this.idPrefix + "Sort";
 
             // Process reads SortFieldFor.ModelExplorer with no null check, so asp-sort-field-for
             // must always be set, even when sorting is off. The handler hidden input for GET forms
@@ -214,8 +214,8 @@ namespace SyreRa.Bootstrap
                 output.Content.AppendHtml(CreateHiddenInput(new ModelExpression(hiddenHandlerId, explorer)));
             }
 
-            var c = output.Attributes["class"]?.Value?.ToString() ?? "";
-            output.Content.AppendHtml("<table class=\"table " + c + "\"><thead><tr>");
+            var tableClass = output.Attributes["class"]?.Value?.ToString() ?? "";
+            output.Content.AppendHtml("<table class=\"table " + tableClass + "\"><thead><tr>");
             for (int i = 0; i < this.Columns.Count; i++)
             {
                 output.Content.AppendHtml(" <th class=\"text-center align-middle text-nowrap\" scope=\"col\">");
