@@ -31,7 +31,7 @@ namespace SyreRa.Bootstrap
             output.Attributes.Add("class", "dropdown");
 
             output.PreContent.AppendHtml($@"<button class=""btn btn-secondary dropdown-toggle"" style=""{(Style == null ? "" : HtmlEncoder.Default.Encode(Style))}"" type=""button"" id=""dropdownMenuButton"" data-toggle=""dropdown"" aria-haspopup=""true"" aria-expanded=""false"">");
-            output.PreContent.AppendHtml(Text?.ToString());
+            output.PreContent.AppendHtml(Text);
             output.PreContent.AppendHtml($@"</button>");
 
             output.PreContent.AppendHtml($@"<div class=""dropdown-menu"" aria-labelledby=""dropdownMenuButton"">");
@@ -40,7 +40,7 @@ namespace SyreRa.Bootstrap
             // Must be set before GetChildContentAsync, because the child items run during that
             // call and read this instance from context.Items.
             context.Items["Parent"] = this;
-            var locationContent = await output.GetChildContentAsync();
+            await output.GetChildContentAsync();
 
         }
 

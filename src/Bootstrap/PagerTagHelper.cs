@@ -107,11 +107,9 @@ namespace SyreRa.Bootstrap
             // Only the current page gets "active". Gap items use 0, and CurrentPage is at least 1,
             // so they never match; they get "disabled" instead.
             var stateClass = pageNumber == CurrentPage ? "active" : (pageNumber > 0 ? "" : "disabled");
-            var htmlBuilderVar = $"<li class=\"page-item {stateClass}\">"
+            return $"<li class=\"page-item {stateClass}\">"
                                    + CreateLink(pageNumber, toolTip)
                                    + " </li>";
-
-            return htmlBuilderVar;
         }
 
         private string CreateLink(int pageNumber, string toolTip)

@@ -53,7 +53,7 @@ namespace SyreRa.Bootstrap
 
             TagBuilder tabList = new TagBuilder("ul");
             tabList.AddCssClass("nav nav-tabs");
-            tabList.Attributes.Add("style", Style?.ToString());
+            tabList.Attributes.Add("style", Style);
             tabList.Attributes.Add("role", "tablist");
             output.PreContent.AppendHtml(tabList.RenderStartTag());
             output.PostContent.AppendHtml(tabList.RenderEndTag());
@@ -94,7 +94,7 @@ namespace SyreRa.Bootstrap
 
             // The model must be an int, or null for no active item. An item is active when the
             // model equals its zero-based position.
-            if ((int?)(parent.For.Model) == parent._CurrentProcessingIndex)
+            if ((int?)parent.For.Model == parent._CurrentProcessingIndex)
             {
                 cssClass += " active";
             }

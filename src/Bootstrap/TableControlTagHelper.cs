@@ -178,7 +178,6 @@ namespace SyreRa.Bootstrap
                                               new Dictionary<object, object>(),
                                               Guid.NewGuid().ToString());
 
-            inputTagHelper.InputTypeName = "hidden";
             inputTagHelper.Process(context, output);
 
             return output;
