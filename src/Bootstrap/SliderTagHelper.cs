@@ -28,7 +28,7 @@ namespace SyreRa.Bootstrap
         public double Min { get; set; } = 1;
         public double Max { get; set; } = 100;
 
-        [HtmlAttributeName("asp-for")]
+        [HtmlAttributeName(ForAttributeName)]
         public ModelExpression For { get; set; }
         public SliderTypes Type { get; set; } = SliderTypes.singleSlider;
         public double From { get; set; } = 0;

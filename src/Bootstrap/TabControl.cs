@@ -18,7 +18,7 @@ namespace SyreRa.Bootstrap
         /// </summary>
         internal int _CurrentProcessingIndex { get; set; } = -1;
         internal TagBuilder hidden;
-        [HtmlAttributeName("asp-for")]
+        [HtmlAttributeName(ForAttributeName)]
         public ModelExpression For { get; set; }
 
         public string ItemTextClass { get; set; }
